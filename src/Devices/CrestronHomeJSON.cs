@@ -126,6 +126,90 @@ namespace SOLNOTEC.Devices
    }
 
    /// <summary>
+   /// One shade entry from the controller. roomId links it to CrestronHomeJSONRoom.id.
+   /// </summary>
+   public class CrestronHomeJSONShade
+   {
+      private   int              _id;
+      public int id
+      {
+         get     { return   _id; }
+         set   { _id = value; }
+      }
+
+
+      private   String           _name;
+      public String name
+      {
+         get     { return   _name; }
+         set   { _name = value; }
+      }
+
+
+      private   String           _type;
+      public String type
+      {
+         get     { return   _type; }
+         set   { _type = value; }
+      }
+
+
+      private   String           _subType;
+      public String subType
+      {
+         get     { return   _subType; }
+         set   { _subType = value; }
+      }
+
+
+      private   int              _position;
+      public int position
+      {
+         get     { return   _position; }
+         set   { _position = value; }
+      }
+
+
+      private   String           _connectionStatus;
+      public String connectionStatus
+      {
+         get     { return   _connectionStatus; }
+         set   { _connectionStatus = value; }
+      }
+
+
+      private   int              _roomId;
+      public int roomId
+      {
+         get     { return   _roomId; }
+         set   { _roomId = value; }
+      }
+
+   }
+
+   /// <summary>
+   /// Shade list response. shades may be null when the key is missing.
+   /// </summary>
+   public class CrestronHomeJSONShades
+   {
+      private   List<CrestronHomeJSONShade>
+                                 _shades;
+      public List<CrestronHomeJSONShade> shades
+      {
+         get     { return   _shades; }
+         set   { _shades = value; }
+      }
+
+
+      private   String           _version;
+      public String version
+      {
+         get     { return   _version; }
+         set   { _version = value; }
+      }
+   }
+
+   /// <summary>
    /// Login response. authkey becomes the session header value, and an empty authkey is treated as
    /// Unauthorized by zLoginAuth. The error fields are only logged.
    /// </summary>

@@ -192,7 +192,6 @@ namespace SOLNOTEC.Support
                     };
                     timer.Elapsed += (sender, e) =>
                     {
-                        bool stop = false;
                         for (int i = 0; i < step; i++)
                         {
                             lock (LOCK_VALUE)
@@ -207,7 +206,6 @@ namespace SOLNOTEC.Support
                                 if (now == target)
                                 {
                                     StopTimerLocked();
-                                    stop = true;
                                     break;
                                 }
                                 else
@@ -218,14 +216,12 @@ namespace SOLNOTEC.Support
                                     if (next == target)
                                     {
                                         StopTimerLocked();
-                                        stop = true;
                                         break;
                                     }
                                 }
                             }
                         }
-                        if (stop == false)
-                            publish();
+                        publish();
                     };
                     timer.Start();
                     return;
@@ -322,6 +318,7 @@ namespace SOLNOTEC.Support
                             
                             runTimer(inc);
                         }
+                        publish();
                     };
                     timer.Start();
                 }
@@ -378,6 +375,7 @@ namespace SOLNOTEC.Support
                         
                         runTimer(inc);
                     }
+                    publish();
                 };
                 timer.Start();
             }

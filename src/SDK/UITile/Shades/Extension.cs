@@ -37,6 +37,7 @@ namespace SOLNOTEC.SDK.UITile.Shades
                 crestron.onInvalidLogin = invalidToken;
                 crestron.onError = errorUICrestron;
                 crestron.onUpdate = crestronUpdated;
+                crestron.onShades = crestronUpdated;
 
                 // Runs before list exists, so it only routes the client's console output according
                 // to the current testing flag.
