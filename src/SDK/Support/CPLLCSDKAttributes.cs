@@ -60,8 +60,7 @@ namespace SOLNOTEC.SDK.Support
             return fields.TryGetValue(key, out Field field) && field.value is bool on && on;
         }
         /// <summary>
-        /// Takes each given value of a known, writable key (null means its default), then returns
-        /// key -> message for every field whose value is not valid.
+        /// Takes the given values of known, writable keys (null: default); returns key -> message per invalid field.
         /// </summary>
         public Dictionary<string, string> apply(IDictionary<string, DriverEntityValue?> values)
         {
