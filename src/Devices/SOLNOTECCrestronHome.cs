@@ -26,8 +26,8 @@ namespace SOLNOTEC.Devices
 
       #region Fields
       private          String                     _host                 = null;
-      private          String                     _username             = null;
-      private          String                     _password             = null;
+      private          String                     _authKey              = null;
+      private          String                     _token                = null;
       /// <summary>
       /// These two flags are set by Link and read on every poll. They decide whether lights and
       /// shades are fetched at all.
@@ -85,7 +85,7 @@ namespace SOLNOTEC.Devices
 
             lock (_syncHttp)
             {
-               if (_http != null && !String.IsNullOrEmpty(_username))
+               if (_http != null && !String.IsNullOrEmpty(_authKey))
                {
                   _http.getJSON<CrestronHomeJSONLogout>("/cws/logout", 1);
                }
@@ -93,7 +93,7 @@ namespace SOLNOTEC.Devices
                _http?.Dispose();
                _http = null;
 
-               _username = null;
+               _authKey = null;
 
                isLinked = false;
             }
@@ -122,13 +122,13 @@ namespace SOLNOTEC.Devices
 
             // A blank host falls back to the loopback address rather than failing.
             _host        = String.IsNullOrWhiteSpace(host) ? "127.0.0.1" : host.Trim();
-            _password    = token?.Trim() ?? String.Empty;
+            _token       = token?.Trim() ?? String.Empty;
 
             _readLights  = lights;
             _readShades  = shades;
 
             // An empty or whitespace token is rejected before any network call is made.
-            if (_password == String.Empty)
+            if (_token == String.Empty)
             {
                onInvalidLogin?.Invoke();
                return false;
@@ -206,8 +206,7 @@ namespace SOLNOTEC.Devices
             "https://",
          };
 
-         HttpStatusCode tryStatusCode;
-         for (int i = 0; i < 2; i++)
+         for (int i = 0; i < prefix.Length; i++)
          {
             lock (_syncHttp)
             {
@@ -226,8 +225,7 @@ namespace SOLNOTEC.Devices
                if (!_http.Link(BaseURL, 10, $"Crestron Home v2 HTTP API"))  continue;
             }
 
-            tryStatusCode = zLoginAuth();
-            switch (tryStatusCode)
+            switch (zLoginAuth())
             {
                case HttpStatusCode.OK:    return true;
 
@@ -249,7 +247,7 @@ namespace SOLNOTEC.Devices
       /// <summary>
       /// Two-step authentication. The configured token goes out in the auth header to "/cws/login",
       /// and the returned authkey then replaces it in the same header for all later requests.
-      /// _username is cleared first, so it is non-null only while a session key is valid.
+      /// _authKey is cleared first, so it is non-null only while a session key is valid.
       /// </summary>
       HttpStatusCode    zLoginAuth()
       {
@@ -261,10 +259,10 @@ namespace SOLNOTEC.Devices
             {
                if (_http == null)   return HttpStatusCode.BadGateway;
 
-               _username = null;
+               _authKey = null;
 
                _http.ClearDefaultHeaders();
-               _http.AddDefaultHeader("Crestron-RestAPI-AuthToken", _password);
+               _http.AddDefaultHeader("Crestron-RestAPI-AuthToken", _token);
 
                CrestronHomeJSONLogin jsonLogin  = _http.getJSON<CrestronHomeJSONLogin>("/cws/login", 1);
                HttpStatusCode statusCode        = _http.Response?.StatusCode ?? HttpStatusCode.BadGateway;
@@ -275,10 +273,10 @@ namespace SOLNOTEC.Devices
                // A 200 without an authkey still counts as an authentication failure.
                if (String.IsNullOrEmpty(jsonLogin?.authkey))              return HttpStatusCode.Unauthorized;
 
-               _username   = jsonLogin.authkey;
+               _authKey    = jsonLogin.authkey;
 
                _http.ClearDefaultHeaders();
-               _http.AddDefaultHeader("Crestron-RestAPI-AuthToken", _username);
+               _http.AddDefaultHeader("Crestron-RestAPI-AuthToken", _authKey);
 
                return HttpStatusCode.OK;
             }
