@@ -234,11 +234,11 @@ namespace SOLNOTEC.Support
         {
             if (percentage <= 0)
             {
-                return 0;
+                return Crestron0Percent;
             }
             else if (percentage >= 100)
             {
-                return 0xFFFF;
+                return Crestron100Percent;
             }
             else
             {
@@ -247,9 +247,9 @@ namespace SOLNOTEC.Support
                 return (ushort)(percentage * Crestron1Percent);
             }
         }
-        public static ushort FromCrestron(ushort percentage)
+        public static ushort FromCrestron(ushort level)
         {
-            if (percentage == ushort.MaxValue)
+            if (level == ushort.MaxValue)
             {
                 return 100;
             }
@@ -257,7 +257,7 @@ namespace SOLNOTEC.Support
             {
                 // Rounds to the nearest percent: 32900 / 658 = 50, and 65142 gives 99. Full scale
                 // is handled above so it gives exactly 100.
-                return (ushort)(percentage / (float)Crestron1Percent + 0.5f);
+                return (ushort)(level / (float)Crestron1Percent + 0.5f);
             }
         }
         /// <summary>
@@ -270,7 +270,7 @@ namespace SOLNOTEC.Support
             {
                 return outLow;
             }
-            return (short)(((float)(value - inLow)) / ((float)(inHigh - inLow)) * (outHigh - outLow) + outLow);
+            return (short)((float)(value - inLow) / (inHigh - inLow) * (outHigh - outLow) + outLow);
         }
         public ushort IncrementCrestron(ushort percentage)
         {
