@@ -229,9 +229,9 @@ namespace SOLNOTEC.SDK.UITile.Shades
         /// The flag is logged as an error state; when it is set, room and shade names get their IDs
         /// appended.
         /// </summary>
-        private void crestronUpdated(bool b)
+        private void crestronUpdated(bool showIDs)
         {
-            onConsole?.Invoke($"{nameof(Extension)} - {nameof(crestronUpdated)} Has Error: {b}");
+            onConsole?.Invoke($"{nameof(Extension)} - {nameof(crestronUpdated)} Has Error: {showIDs}");
 
             // Capped at 50 to match the list size given to CPLLCSDKDeviceListRelays.
             List<CrestronHomeRoom> rooms = crestron.RoomsWithShades.Take(50).ToList();
@@ -246,7 +246,7 @@ namespace SOLNOTEC.SDK.UITile.Shades
                 if (shades == null)
                     shades = new List<CrestronHomeShade>();
 
-                if (b)
+                if (showIDs)
                 {
                     foreach (CrestronHomeShade shd in shades)
                     {
@@ -257,7 +257,7 @@ namespace SOLNOTEC.SDK.UITile.Shades
                 } 
 
                 list.setRelay(i, rm);
-                list.setDeviceName(i, rm == null ? null : b ? $"{rm.Name} - {rm.RoomID}" : rm.Name);
+                list.setDeviceName(i, rm == null ? null : showIDs ? $"{rm.Name} - {rm.RoomID}" : rm.Name);
                 list.setSubRelays(i, shades.Cast<BaseClass.SOLNOTECRelayDevice>().ToList());
             }
             // Names are refreshed and the definition is raised before update, so the UI sees the
