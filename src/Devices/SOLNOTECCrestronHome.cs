@@ -16,12 +16,6 @@ namespace SOLNOTEC.Devices
       /// Room ID that zRooms(filter) always hides, whatever the filter says.
       /// </summary>
       public const int cWholeHouse = 1001;
-
-      /// <summary>
-      /// HTTP 511 has no named HttpStatusCode member, so it is cast from its number. Login and
-      /// zRequest treat it like Unauthorized.
-      /// </summary>
-      private const HttpStatusCode cNetworkAuthenticationRequired = (HttpStatusCode)511;
       #endregion
 
       #region Fields
@@ -233,7 +227,7 @@ namespace SOLNOTEC.Devices
                case HttpStatusCode.Unauthorized:
                case HttpStatusCode.Forbidden:
                case HttpStatusCode.InternalServerError:
-               case cNetworkAuthenticationRequired:
+               case HttpStatusCode.NetworkAuthenticationRequired:
                                     onInvalidLogin?.Invoke();
                                     return false;
             }
@@ -326,7 +320,7 @@ namespace SOLNOTEC.Devices
                case HttpStatusCode.OK:    isOnline = true; return result;
 
                case HttpStatusCode.Unauthorized:
-               case cNetworkAuthenticationRequired: if (i > 0 || zLoginAuth() != HttpStatusCode.OK)
+               case HttpStatusCode.NetworkAuthenticationRequired: if (i > 0 || zLoginAuth() != HttpStatusCode.OK)
                               {
                                  onInvalidLogin?.Invoke();
                                  return null;
